@@ -1,0 +1,1174 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+
+internal partial class Module1
+{
+    [FixedAddressValueType]
+    internal static int bh;
+    [FixedAddressValueType]
+    internal static b.Progress.State bk;
+    [FixedAddressValueType]
+    internal static bool bm;
+    [FixedAddressValueType]
+    internal static b.Progress.State bp;
+    [FixedAddressValueType]
+    internal static int br;
+    [FixedAddressValueType]
+    internal static b.Progress.State bv;
+    [FixedAddressValueType]
+    internal static b.Progress.State bz;
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+    [FixedAddressValueType]
+    internal static b.j cm;
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitend_app_domain;
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern uint _mainCRTStartup();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* _getFiberPtrId();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void _amsg_exit(int code);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void __security_init_cookie();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void Sleep(uint milliseconds);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void ov(string message, Exception innerException);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void ov(string message);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void ow();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void ox(Exception innerException, Exception exception);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void oy(EventHandler handler);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void _cexit();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void terminate();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* pointers);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void pb(std.ab* target);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void delete(void* pointer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern int _purecall();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void pc(void* pointer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* pd(uint size);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.exception* pe(std.exception* target, std.exception* source);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void pf(std.exception* target);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe sbyte* pg(std.exception* target);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* @new(uint size);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe uint ph(sbyte* text);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool pj(int* first, int* second);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool pk(std.ios_base* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int pl(std.ios_base* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int pm(std.ios_base* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int pm(std.ios_base* stream, int value);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void pn(std.ae* stream, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.ad* po(std.ae* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.af* pp(std.af* stream, short value);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.af* pp(std.af* stream, int value);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.af* pq(std.af* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int pr(std.ad* buffer, sbyte character);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ps(std.ad* buffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe sbyte pu(std.ae* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void pv(std.ad* buffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.af* pw(std.ae* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void px(std.af* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int py(std.ad* buffer, sbyte* text, int count);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern int __CxxQueryExceptionSize();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __CxxDetectRethrow(void* exception);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void __CxxUnregisterExceptionObject(void* storage, int rethrow);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __CxxExceptionFilter(void* exception, void* type, int flags, void* copy);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __CxxRegisterExceptionObject(void* exception, void* storage);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern bool pz();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int qa(std.ios_base* stream, int value);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.ac* qb(std.ac* stream, short* value);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.ac* qb(std.ac* stream, int* value);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.ac* qc(std.ac* stream, sbyte* text, int count);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern void exit(int code);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std.ac* qd(std.ac* stream, sbyte* text);
+
+    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal unsafe static bool ka()
+    {
+        int dllMainStarted;
+        if (Module1.__native_dllmain_reason == uint.MaxValue)
+        {
+            dllMainStarted = 0;
+        }
+        else
+        {
+            dllMainStarted = 1;
+        }
+        if (dllMainStarted == 0)
+        {
+            return true;
+        }
+        int vcclritStarted;
+        if (Module1.__native_vcclrit_reason == uint.MaxValue)
+        {
+            vcclritStarted = 0;
+        }
+        else
+        {
+            vcclritStarted = 1;
+        }
+        if (vcclritStarted != 0)
+        {
+            return true;
+        }
+        int otherReason;
+        if ((Module1.__native_dllmain_reason != 1u) && (Module1.__native_dllmain_reason != 0U))
+        {
+            otherReason = 1;
+        }
+        else
+        {
+            otherReason = 0;
+        }
+        return (otherReason != 0);
+    }
+
+    internal unsafe static int kb(void* cookie)
+    {
+        GC.KeepAlive(int.MaxValue);
+        return 0;
+    }
+
+    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static bool ke()
+    {
+        int result;
+        // && binds tighter than ||, so the uninitialized-state check applies only to the second
+        // pair of conditions.
+        if (kc() && !Module1.cb || kd() && !Module1.ce && Module1.__native_startup_state == __enative_startup_state.__uninitialized)
+        {
+            result = 1;
+        }
+        else
+        {
+            result = 0;
+        }
+        return (result != 0);
+    }
+
+    internal static void kg()
+    {
+        Module1.br = 0;
+    }
+
+    internal static void kh()
+    {
+        Module1.bh = 0;
+    }
+
+    internal static void ki()
+    {
+        Module1.bm = false;
+    }
+
+    internal static void kj()
+    {
+        Module1.bv = b.Progress.State.NotStarted;
+    }
+
+    internal static void kk()
+    {
+        Module1.bp = b.Progress.State.NotStarted;
+    }
+
+    internal static void kl()
+    {
+        Module1.bz = b.Progress.State.NotStarted;
+    }
+
+    internal static void km()
+    {
+        Module1.bk = b.Progress.State.NotStarted;
+    }
+
+    /// <summary>
+    /// Records the message before kf runs so a failure in kf is reported as the default-domain
+    /// step.
+    /// </summary>
+    internal unsafe static void ko(b.LanguageSupport* c)
+    {
+        Module1.lg((Module1.e*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        Module1.kf();
+    }
+
+    /// <summary>
+    /// Records the message before registering ky for unload, so a failed registration reports this
+    /// step.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal unsafe static void ks(b.LanguageSupport* c)
+    {
+        Module1.lg((Module1.e*)c, "The C++ module failed to load during registration for the unload events.\n");
+        Module1.oy(new EventHandler(Module1.ky));
+    }
+
+    internal static void ku()
+    {
+        Module1._app_exit_callback();
+    }
+
+    /// <summary>
+    /// Runs the exit callbacks before clearing cb. _cexit and the return to uninitialized happen
+    /// only when ci was set.
+    /// </summary>
+    internal unsafe static int kw(void* cookie)
+    {
+        Module1._exit_callback();
+        Module1.cb = false;
+        if (Module1.ci)
+        {
+            Module1._cexit();
+            Module1.__native_startup_state = __enative_startup_state.__uninitialized;
+            Module1.ci = false;
+        }
+        Module1.ce = false;
+        return 0;
+    }
+
+    [PrePrepareMethod]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static void ky(object source, EventArgs arguments)
+    {
+        // Exchange on bh lets only the first caller run the shutdown body until kh resets it. br
+        // must be nonzero for anything to run.
+        if (Module1.br != 0 && System.Threading.Interlocked.Exchange(ref Module1.bh, 1) == 0)
+        {
+            // The decrement happens before the callback, so only the caller that brought cf to
+            // zero runs kx.
+            bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.cf) == 0;
+            Module1._app_exit_callback();
+            if (lastUser)
+            {
+                Module1.kx();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Undoes the user count taken in la after a load failure. Any exception from this cleanup is
+    /// passed to ox together with the original one.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
+    internal unsafe static void kz(b.LanguageSupport* c, Exception innerException)
+    {
+        try
+        {
+            bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.cf) == 0;
+            Module1.ku();
+            if (lastUser)
+            {
+                Module1.kx();
+            }
+        }
+        catch (Exception e)
+        {
+            Module1.ox(innerException, e);
+        }
+        catch
+        {
+            Module1.ox(innerException, null);
+        }
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
+    internal unsafe static void la(b.LanguageSupport* c)
+    {
+        bool incremented = false;
+                RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            Module1.lg((Module1.e*)c, "The C++ module failed to load.\n");
+                                                                                        // The increment sits in a finally block of a
+                                                                                        // constrained region. It therefore completes
+                                                                                        // together with setting the flag and is not cut off
+                                                                                        // between the two.
+                                                                                        RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+            }
+            finally
+            {
+                                System.Threading.Interlocked.Increment(ref Module1.cf);
+                incremented = true;
+            }
+            Module1.kt(c);
+        }
+        catch (Exception e)
+        {
+            // The count is undone only when it was actually taken.
+            if (incremented)
+            {
+                Module1.kz(c, e);
+            }
+            // The message recorded before the failing step is passed on with the caught exception.
+            Module1.ov(Module1.lh((Module1.e*)c), e);
+        }
+        catch
+        {
+            if (incremented)
+            {
+                Module1.kz(c, null);
+            }
+            Module1.ov(Module1.lh((Module1.e*)c), null);
+        }
+    }
+
+    internal unsafe static b.LanguageSupport* lb(b.LanguageSupport* c)
+    {
+        Module1.le((Module1.e*)c);
+        return c;
+    }
+
+    internal unsafe static void ld(b.LanguageSupport* c)
+    {
+        Module1.lf((Module1.e*)c);
+    }
+
+    /// <summary>
+    /// Allocates an empty GCHandle and stores its value in the first 4 bytes of c. lf must later
+    /// free it.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal unsafe static Module1.e* le(Module1.e* c)
+    {
+        IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
+        *(int*)c = (int)handlePtr.ToPointer();
+        return c;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static void lf(Module1.e* c)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)c);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Free();
+        *(int*)c = 0;
+    }
+
+    /// <summary>
+    /// Replaces the handle's target with the message. Returns c for chaining.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal unsafe static Module1.e* lg(Module1.e* c, string t)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)c);
+        GCHandle handle = (GCHandle)handlePtr;
+        handle.Target = t;
+        return c;
+    }
+
+    internal unsafe static string lh(Module1.e* c)
+    {
+        IntPtr handlePtr = new IntPtr(*(int*)c);
+        GCHandle handle = (GCHandle)handlePtr;
+        return (string)handle.Target;
+    }
+
+    internal unsafe static void ll()
+    {
+        Module1._atexit_m_appdomain(&Module1.lm);
+    }
+
+    /// <summary>
+    /// Runs lj at most once, when lk reports false, and then reports lk again.
+    /// </summary>
+    [DebuggerStepThrough]
+    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static bool lq()
+    {
+        if (!Module1.lk())
+        {
+            Module1.lj();
+        }
+        return Module1.lk();
+    }
+
+    /// <summary>
+    /// 128 bytes hold 32 four-byte function pointers. Begin equal to end marks an empty list.
+    /// Returns 0 when lq fails, and nothing is allocated then.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal unsafe static int _initatexit_m()
+    {
+        bool expected = true;
+        int result = 0;
+        if (Module1.lq() == expected)
+        {
+            IntPtr block = Marshal.AllocHGlobal(128);
+            Module1.cq = (delegate*<void>*)block.ToPointer();
+            Module1.cp = Module1.cq;
+            Module1.co = 32u;
+            result = 1;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    internal unsafe static int _initatexit_app_domain()
+    {
+        bool expected = true;
+        if (Module1.lq() == expected)
+        {
+            IntPtr block = Marshal.AllocHGlobal(128);
+            Module1.__onexitbegin_app_domain = (delegate*<void>*)block.ToPointer();
+            Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
+            Module1.__exit_list_size_app_domain = 32u;
+        }
+        return 1;
+    }
+
+    /// <summary>
+    /// A zero slot means no handle and gives null. Otherwise the stored value is boxed as a
+    /// GCHandle.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal unsafe static ValueType lt(b.j* c)
+    {
+        uint handleValue = (uint)(*(int*)c);
+        if (handleValue != 0u)
+        {
+            IntPtr handlePtr = new IntPtr(handleValue);
+            return GCHandle.FromIntPtr(handlePtr);
+        }
+        return null;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle lw()
+    {
+        return typeof(b.ThisModule).Module.ModuleHandle;
+    }
+
+    /// <summary>
+    /// Resolves a metadata token in this module to the native entry point of its method.
+    /// </summary>
+    [DebuggerStepThrough]
+    internal unsafe static delegate*<void*> lx(delegate*<void*> methodToken)
+    {
+        ModuleHandle moduleHandle = Module1.lw();
+        RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
+        IntPtr functionPointer = methodHandle.GetFunctionPointer();
+                return (delegate*<void*>)functionPointer.ToPointer();
+    }
+
+    /// <summary>
+    /// Sample-statistics layout: count at 0, sum at 8, sum of squares at 16, minimum at 24, maximum
+    /// at 32. Minimum starts at double.MaxValue and maximum at its negative, so the first sample
+    /// replaces both.
+    /// </summary>
+    internal unsafe static void md(Module1.ANNsampStat* c)
+    {
+        *(int*)c = 0;
+        *(double*)((long)c + (long)8) = 0.0;
+        *(double*)((long)c + (long)16) = 0.0;
+        *(double*)((long)c + (long)24) = 1.7976931348623157E+308;
+        *(double*)((long)c + (long)32) = -1.7976931348623157E+308;
+    }
+
+    /// <summary>
+    /// Same reset as md, returning the object for chaining.
+    /// </summary>
+    internal unsafe static Module1.ANNsampStat* me(Module1.ANNsampStat* c)
+    {
+        *(int*)c = 0;
+        *(double*)((long)c + (long)8) = 0.0;
+        *(double*)((long)c + (long)16) = 0.0;
+        *(double*)((long)c + (long)24) = 1.7976931348623157E+308;
+        *(double*)((long)c + (long)32) = -1.7976931348623157E+308;
+        return c;
+    }
+
+    /// <summary>
+    /// Adds one sample to the count, sum, sum of squares and the running extremes.
+    /// </summary>
+    internal unsafe static void mf(Module1.ANNsampStat* c, double x)
+    {
+        *(int*)c = *(int*)c + 1;
+        *(double*)((long)c + (long)8) = *(double*)((long)c + (long)8) + x;
+        *(double*)((long)c + (long)16) = x * x + *(double*)((long)c + (long)16);
+        if (x < *(double*)((long)c + (long)24))
+        {
+            *(double*)((long)c + (long)24) = x;
+        }
+        if (x > *(double*)((long)c + (long)32))
+        {
+            *(double*)((long)c + (long)32) = x;
+        }
+    }
+
+    internal unsafe static int mg(Module1.ANNsampStat* c)
+    {
+        return *(int*)c;
+    }
+
+    internal unsafe static double mh(Module1.ANNsampStat* c)
+    {
+        // Mean as sum divided by count. With no samples this is 0.0 / 0.0 and so NaN.
+        return *(double*)((long)c + (long)8) / (double)(*(int*)c);
+    }
+
+    /// <summary>
+    /// Sample standard deviation with an n - 1 divisor. Example: samples 1, 2, 3 give sum 6 and sum
+    /// of squares 14, then (14 - 36/3) / 2 = 1, and the square root is 1. With a single sample the
+    /// divisor is zero.
+    /// </summary>
+    internal unsafe static double mi(Module1.ANNsampStat* c)
+    {
+        int count = *(int*)c;
+        double sum = *(double*)((long)c + (long)8);
+        return Math.Sqrt((*(double*)((long)c + (long)16) - sum * sum / (double)count) / (double)(count - 1));
+    }
+
+    internal unsafe static double mj(Module1.ANNsampStat* c)
+    {
+        return *(double*)((long)c + (long)24);
+    }
+
+    internal unsafe static double mk(Module1.ANNsampStat* c)
+    {
+        return *(double*)((long)c + (long)32);
+    }
+
+    /// <summary>
+    /// Releases the buffer whose address is stored at offset 8.
+    /// </summary>
+    internal unsafe static void mm(Module1.ANNmin_k* c)
+    {
+        Module1.pc((void*)*(int*)((long)c + (long)8));
+    }
+
+    /// <summary>
+    /// Builds a rectangle with its lo corner stored at offset 0 and its hi corner at offset 4. The
+    /// two corners are separate allocations filled with l and h.
+    /// </summary>
+    internal unsafe static Module1.ANNorthRect* my(Module1.ANNorthRect* c, int dd, short l, short h)
+    {
+        int loBytes;
+        if ((uint)dd <= 2147483647u)
+        {
+            loBytes = dd << 1;
+        }
+        else
+        {
+            loBytes = -1;
+        }
+        short* lo = (short*)Module1.pd((uint)loBytes);
+        int i = 0;
+        if (0 < dd)
+        {
+            do
+            {
+                *(short*)(i * 2 + (long)lo) = l;
+                i++;
+            }
+            while (i < dd);
+        }
+        *(int*)c = (int)lo;
+        int hiBytes;
+        if ((uint)dd <= 2147483647u)
+        {
+            hiBytes = dd << 1;
+        }
+        else
+        {
+            hiBytes = -1;
+        }
+        short* hi = (short*)Module1.pd((uint)hiBytes);
+        int j = 0;
+        if (0 < dd)
+        {
+            do
+            {
+                *(short*)(j * 2 + (long)hi) = h;
+                j++;
+            }
+            while (j < dd);
+        }
+        *(int*)((long)c + (long)4) = (int)hi;
+        return c;
+    }
+
+    /// <summary>
+    /// Frees both corners and zeroes each field after its release, so the rectangle holds no stale
+    /// address.
+    /// </summary>
+    internal unsafe static void mz(Module1.ANNorthRect* c)
+    {
+        Module1.pc((void*)*(int*)c);
+        *(int*)c = 0;
+        Module1.pc((void*)*(int*)((long)c + (long)4));
+        *(int*)((long)c + (long)4) = 0;
+    }
+
+    /// <summary>
+    /// Merges another subtree's statistics into this one. The counters at 12 through 24 and the
+    /// float at 32 are added. Depth at 28 takes the larger of the two. Offsets 0 through 8 and 36
+    /// are left untouched.
+    /// </summary>
+    internal unsafe static void nl(Module1.ANNkdStats* c, Module1.ANNkdStats* st)
+    {
+        *(int*)((long)c + (long)12) = *(int*)((long)c + (long)12) + *(int*)((long)st + (long)12);
+        *(int*)((long)c + (long)16) = *(int*)((long)c + (long)16) + *(int*)((long)st + (long)16);
+        *(int*)((long)c + (long)20) = *(int*)((long)c + (long)20) + *(int*)((long)st + (long)20);
+        *(int*)((long)c + (long)24) = *(int*)((long)c + (long)24) + *(int*)((long)st + (long)24);
+        int maxDepth;
+        int ownDepth = *(int*)((long)c + (long)28);
+        int otherDepth = *(int*)((long)st + (long)28);
+        if (ownDepth > otherDepth)
+        {
+            maxDepth = ownDepth;
+        }
+        else
+        {
+            maxDepth = otherDepth;
+        }
+        *(int*)((long)c + (long)28) = maxDepth;
+        *(float*)((long)c + (long)32) = (float)((double)(*(float*)((long)st + (long)32)) + (double)(*(float*)((long)c + (long)32)));
+    }
+
+    /// <summary>
+    /// Statistics for a single leaf: everything is zeroed, the leaf count at 12 is 1, and 16 is set
+    /// only for the shared trivial leaf.
+    /// </summary>
+    internal unsafe static void nm(Module1.ANNkd_leaf* c, int dim, Module1.ANNkdStats* st, Module1.ANNorthRect* bnd_box)
+    {
+        *(int*)st = 0;
+        *(int*)((long)st + (long)4) = 0;
+        *(int*)((long)st + (long)8) = 0;
+        *(int*)((long)st + (long)28) = 0;
+        *(int*)((long)st + (long)24) = 0;
+        *(int*)((long)st + (long)20) = 0;
+        *(int*)((long)st + (long)16) = 0;
+        *(float*)((long)st + (long)36) = 0f;
+        *(float*)((long)st + (long)32) = 0f;
+        *(int*)((long)st + (long)12) = 1;
+        if ((long)c == (long)Module1.KD_TRIVIAL)
+        {
+            *(int*)((long)st + (long)16) = 1;
+        }
+        double ratio;
+        double aspect = Module1.annAspectRatio(dim, bnd_box);
+        // The aspect ratio is capped at 1000 so one very thin box cannot dominate the summed value
+        // at 32.
+        if (aspect < 1000.0)
+        {
+            ratio = aspect;
+        }
+        else
+        {
+            ratio = 1000.0;
+        }
+        *(float*)((long)st + (long)32) = (float)ratio + 0f;
+    }
+
+    /// <summary>
+    /// Zeroes the fields at offsets 0, 4 and 8.
+    /// </summary>
+    internal unsafe static Module1.ANNorthHalfSpace* nw(Module1.ANNorthHalfSpace* c)
+    {
+        *(int*)c = 0;
+        *(short*)((long)c + (long)4) = 0;
+        *(int*)((long)c + (long)8) = 0;
+        return c;
+    }
+
+    /// <summary>
+    /// Returns the sum of squared coordinate differences, with no square root. The running total is
+    /// kept in a short and only widened to double on return.
+    /// </summary>
+    internal unsafe static double annDist(int dim, short* p, short* q)
+    {
+        short* qCoord = q;
+        short diff;
+        short dist = 0;
+        if (0 < dim)
+        {
+            // p is reached as a fixed byte offset from the q cursor, so one advancing pointer
+            // walks both points in step.
+            int offset = (int)((long)p - (long)q);
+            uint remaining = (uint)dim;
+            do
+            {
+                diff = (short)(*(short*)(offset + (long)qCoord) - *qCoord);
+                dist = (short)(diff * diff + dist);
+                qCoord += 1;
+                remaining -= 1u;
+            }
+            while (remaining > 0u);
+        }
+        return (double)dist;
+    }
+
+    /// <summary>
+    /// Allocates dim coordinates, each set to c. A negative dim maps to an all-ones request size.
+    /// </summary>
+    internal unsafe static short* annAllocPt(int dim, short c)
+    {
+        int bytes;
+        if ((uint)dim <= 2147483647u)
+        {
+            bytes = dim << 1;
+        }
+        else
+        {
+            bytes = -1;
+        }
+        short* point = (short*)Module1.pd((uint)bytes);
+        int i = 0;
+        if (0 < dim)
+        {
+            do
+            {
+                *(short*)(i * 2 + (long)point) = c;
+                i++;
+            }
+            while (i < dim);
+        }
+        return point;
+    }
+
+    /// <summary>
+    /// One allocation holds the pointer table and a second holds all n*dim coordinates
+    /// contiguously. Entry i points dim coordinates after entry i-1. The pointer slots are 4 bytes
+    /// wide, as elsewhere here.
+    /// </summary>
+    internal unsafe static short** annAllocPts(int n, int dim)
+    {
+        int pointerBytes;
+        // Counts beyond 1073741823 cannot be multiplied by 4 in 32 bits, so the request becomes
+        // all ones.
+        if ((uint)n <= 1073741823u)
+        {
+            pointerBytes = n << 2;
+        }
+        else
+        {
+            pointerBytes = -1;
+        }
+        short** points = (short**)Module1.pd((uint)pointerBytes);
+        uint coordCount = (uint)(n * dim);
+        uint coordBytes;
+        // A product too large to double becomes an all-ones byte count rather than a small wrapped
+        // size. Example: dim 3 and n 10 request 60 bytes.
+        if (coordCount <= 2147483647u)
+        {
+            coordBytes = coordCount << 1;
+        }
+        else
+        {
+            coordBytes = uint.MaxValue;
+        }
+        short* block = (short*)Module1.pd(coordBytes);
+        int i = 0;
+        if (0 < n)
+        {
+            int stride = dim * 2;
+            short* current = block;
+            do
+            {
+                *(int*)(i * 4 + (long)points) = (int)current;
+                i++;
+                current = (short*)(stride + (long)current);
+            }
+            while (i < n);
+        }
+        return points;
+    }
+
+    /// <summary>
+    /// Frees the point and clears the caller's pointer so it does not keep the freed address.
+    /// </summary>
+    internal unsafe static void annDeallocPt(short** p)
+    {
+        Module1.pc((void*)*(int*)p);
+        *(int*)p = 0;
+    }
+
+    /// <summary>
+    /// Returns a newly allocated copy owned by the caller. The source is read through a byte offset
+    /// from the destination cursor.
+    /// </summary>
+    internal unsafe static short* annCopyPt(int dim, short* source)
+    {
+        int bytes;
+        if ((uint)dim <= 2147483647u)
+        {
+            bytes = dim << 1;
+        }
+        else
+        {
+            bytes = -1;
+        }
+        short* copy = (short*)Module1.pd((uint)bytes);
+        short* dest;
+        if (0 < dim)
+        {
+            dest = copy;
+            int offset = (int)((long)source - (long)copy);
+            uint remaining = (uint)dim;
+            do
+            {
+                *dest = *(short*)(offset + (long)dest);
+                dest += 1;
+                remaining -= 1u;
+            }
+            while (remaining > 0u);
+        }
+        return copy;
+    }
+
+    /// <summary>
+    /// Stores the limit in the shared ANNmaxPtsVisited, which affects every later search.
+    /// </summary>
+    internal static void annMaxPtsVisit(int maxPts)
+    {
+        Module1.ANNmaxPtsVisited = maxPts;
+    }
+
+    /// <summary>
+    /// Squared distance from q to the nearest point of the box [lo, hi]. A coordinate inside its
+    /// range adds nothing. Example: lo 7, hi 9 gives 4 for q 5, 0 for q 8 and 9 for q 12. The sum
+    /// is done in double.
+    /// </summary>
+    internal unsafe static double annBoxDistance(short* q, short* lo, short* hi, int dim)
+    {
+        short* coord = q;
+        short qValue;
+        short loValue;
+        double diff;
+        short hiValue;
+        double dist = 0.0;
+        if (0 < dim)
+        {
+            int loOffset = (int)((long)lo - (long)q);
+            int hiOffset = (int)((long)hi - (long)q);
+            uint remaining = (uint)dim;
+            do
+            {
+                qValue = *coord;
+                loValue = *(short*)(loOffset + (long)coord);
+                if (qValue < loValue)
+                {
+                    diff = (double)loValue - (double)qValue;
+                    dist = diff * diff + dist;
+                }
+                else
+                {
+                    // hi is read only when q is not below lo, which assumes lo <= hi in every
+                    // dimension.
+                    hiValue = *(short*)(hiOffset + (long)coord);
+                    if (qValue > hiValue)
+                    {
+                        diff = (double)qValue - (double)hiValue;
+                        dist = diff * diff + dist;
+                    }
+                }
+                coord += 1;
+                remaining -= 1u;
+            }
+            while (remaining > 0u);
+        }
+        return dist;
+    }
+
+    /// <summary>
+    /// Picks the dimension whose annSpread is largest. The strict comparison keeps the lowest
+    /// dimension on ties. If every spread is 0, or n is 0, dimension 0 is returned.
+    /// </summary>
+    internal unsafe static int annMaxSpread(short** pa, int* pidx, int n, int dim)
+    {
+        int next;
+        short spread;
+        int result = 0;
+        short maxSpread = 0;
+        if (n == 0)
+        {
+            return 0;
+        }
+        int d = 0;
+        if (0 < dim)
+        {
+            do
+            {
+                spread = Module1.annSpread(pa, pidx, n, d);
+                if (spread > maxSpread)
+                {
+                    maxSpread = spread;
+                    result = d;
+                }
+                d = next = d + 1;
+            }
+            while (next < dim);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Reorders only pidx, never pa, so that indices of points inside the box come first. n_in
+    /// receives how many are inside. Example: for inside flags T,F,T,F the two F entries are
+    /// swapped with later T entries and n_in is 2.
+    /// </summary>
+    internal unsafe static void annBoxSplit(short** pa, int* pidx, int n, int dim, Module1.ANNorthRect* box, int* n_in)
+    {
+        int left = 0;
+        int right = n - 1;
+        for (;;)
+        {
+            // Each scan stops at the array edge, so an all-inside or all-outside set ends with
+            // left past right without a swap.
+            if (left < n)
+            {
+                while (Module1.oo(box, dim, (short*)*(int*)(*(int*)(left * 4 + (long)pidx) * 4 + (long)pa)))
+                {
+                    if (++left >= n)
+                    {
+                        break;
+                    }
+                }
+            }
+            if (right >= 0)
+            {
+                while (!Module1.oo(box, dim, (short*)*(int*)(*(int*)(right * 4 + (long)pidx) * 4 + (long)pa)))
+                {
+                    if (--right < 0)
+                    {
+                        break;
+                    }
+                }
+            }
+            // Crossed cursors mean every index left of left is inside and every index right of
+            // right is outside.
+            if (left > right)
+            {
+                break;
+            }
+            int temp = *(int*)(left * 4 + (long)pidx);
+            *(int*)(left * 4 + (long)pidx) = *(int*)(right * 4 + (long)pidx);
+            *(int*)(right * 4 + (long)pidx) = temp;
+            left++;
+            right--;
+        }
+        *n_in = left;
+    }
+
+    /// <summary>
+    /// Cuts along the widest dimension at the median position. Example: n 7 gives n_lo 3, so three
+    /// indices end up on the low side.
+    /// </summary>
+    internal unsafe static void kd_split(short** pa, int* pidx, Module1.ANNorthRect* bnds, int n, int dim, int* cut_dim, short* cut_val, int* n_lo)
+    {
+        *cut_dim = Module1.annMaxSpread(pa, pidx, n, dim);
+        int half = n / 2;
+        *n_lo = half;
+        Module1.annMedianSplit(pa, pidx, n, *cut_dim, cut_val, half);
+    }
+}
