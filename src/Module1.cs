@@ -27,9 +27,31 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static b.j cm;
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+    internal static unsafe IntPtr* __onexitbegin_app_domain;
     [FixedAddressValueType]
-    internal static unsafe delegate*<void>* __onexitend_app_domain;
+    internal static unsafe IntPtr* __onexitend_app_domain;
+    [FixedAddressValueType]
+    internal static unsafe Module1.ANNkd_leaf* KD_TRIVIAL;
+    [FixedAddressValueType]
+    internal static int ANNmaxPtsVisited;
+
+    /// <summary>
+    /// The module's start: a LanguageSupport on the stack records each step's message while la runs
+    /// the start-up, and its handle is freed whether or not la succeeds.
+    /// </summary>
+    static unsafe Module1()
+    {
+        b.LanguageSupport languageSupport;
+        Module1.lb(&languageSupport);
+        try
+        {
+            Module1.la(&languageSupport);
+        }
+        finally
+        {
+            Module1.ld(&languageSupport);
+        }
+    }
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -39,7 +61,6 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _amsg_exit(int code);
@@ -48,245 +69,192 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint milliseconds);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ov(string message, Exception innerException);
+    public static partial void ov(string message, Exception innerException);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ov(string message);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ow();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ox(Exception innerException, Exception exception);
+    public static partial void ox(Exception innerException, Exception exception);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void oy(EventHandler handler);
+    public static partial void oy(EventHandler handler);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void _cexit();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void terminate();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* pointers);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void pb(std.ab* target);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* pointer);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int _purecall();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void pc(void* pointer);
+    public static unsafe partial void pc(void* pointer);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern unsafe void* pd(uint size);
+    public static unsafe partial void* pd(uint size);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.exception* pe(std.exception* target, std.exception* source);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void pf(std.exception* target);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte* pg(std.exception* target);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint size);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint ph(sbyte* text);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool pj(int* first, int* second);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool pk(std.ios_base* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int pl(std.ios_base* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int pm(std.ios_base* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int pm(std.ios_base* stream, int value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void pn(std.ae* stream, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ad* po(std.ae* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.af* pp(std.af* stream, short value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.af* pp(std.af* stream, int value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.af* pq(std.af* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int pr(std.ad* buffer, sbyte character);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void ps(std.ad* buffer);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe sbyte pu(std.ae* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void pv(std.ad* buffer);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.af* pw(std.ae* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void px(std.af* stream);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int py(std.ad* buffer, sbyte* text, int count);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int __CxxQueryExceptionSize();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxDetectRethrow(void* exception);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void __CxxUnregisterExceptionObject(void* storage, int rethrow);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxExceptionFilter(void* exception, void* type, int flags, void* copy);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int __CxxRegisterExceptionObject(void* exception, void* storage);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern bool pz();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int qa(std.ios_base* stream, int value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ac* qb(std.ac* stream, short* value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ac* qb(std.ac* stream, int* value);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ac* qc(std.ac* stream, sbyte* text, int count);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void exit(int code);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ac* qd(std.ac* stream, sbyte* text);
@@ -593,7 +561,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// 128 bytes hold 32 four-byte function pointers. Begin equal to end marks an empty list.
+    /// 32 pointer-sized slots hold the function pointers. Begin equal to end marks an empty list.
     /// Returns 0 when lq fails, and nothing is allocated then.
     /// </summary>
     [DebuggerStepThrough]
@@ -603,8 +571,8 @@ internal partial class Module1
         int result = 0;
         if (Module1.lq() == expected)
         {
-            IntPtr block = Marshal.AllocHGlobal(128);
-            Module1.cq = (delegate*<void>*)block.ToPointer();
+            IntPtr block = Marshal.AllocHGlobal(32 * IntPtr.Size);
+            Module1.cq = (IntPtr*)block.ToPointer();
             Module1.cp = Module1.cq;
             Module1.co = 32u;
             result = 1;
@@ -618,8 +586,8 @@ internal partial class Module1
         bool expected = true;
         if (Module1.lq() == expected)
         {
-            IntPtr block = Marshal.AllocHGlobal(128);
-            Module1.__onexitbegin_app_domain = (delegate*<void>*)block.ToPointer();
+            IntPtr block = Marshal.AllocHGlobal(32 * IntPtr.Size);
+            Module1.__onexitbegin_app_domain = (IntPtr*)block.ToPointer();
             Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
             Module1.__exit_list_size_app_domain = 32u;
         }
@@ -883,13 +851,13 @@ internal partial class Module1
 
     /// <summary>
     /// Returns the sum of squared coordinate differences, with no square root. The running total is
-    /// kept in a short and only widened to double on return.
+    /// kept in double.
     /// </summary>
     internal unsafe static double annDist(int dim, short* p, short* q)
     {
         short* qCoord = q;
         short diff;
-        short dist = 0;
+        double dist = 0.0;
         if (0 < dim)
         {
             // p is reached as a fixed byte offset from the q cursor, so one advancing pointer
@@ -899,7 +867,7 @@ internal partial class Module1
             do
             {
                 diff = (short)(*(short*)(offset + (long)qCoord) - *qCoord);
-                dist = (short)(diff * diff + dist);
+                dist = diff * diff + dist;
                 qCoord += 1;
                 remaining -= 1u;
             }
@@ -1170,5 +1138,182 @@ internal partial class Module1
         int half = n / 2;
         *n_lo = half;
         Module1.annMedianSplit(pa, pidx, n, *cut_dim, cut_val, half);
+    }
+
+    /// <summary>
+    /// Largest minus smallest coordinate d over the n points that pidx names.
+    /// </summary>
+    internal unsafe static short annSpread(short** pa, int* pidx, int n, int d)
+    {
+        short value;
+        short min = *(short*)(d * 2 + (long)*(int*)(*pidx * 4 + (long)pa));
+        short max = min;
+        int i = 1;
+        while (i < n)
+        {
+            value = *(short*)(d * 2 + (long)*(int*)(*(int*)(i * 4 + (long)pidx) * 4 + (long)pa));
+            if (value < min)
+            {
+                min = value;
+            }
+            if (value > max)
+            {
+                max = value;
+            }
+            i++;
+        }
+        return (short)(max - min);
+    }
+
+    /// <summary>
+    /// Reorders only pidx, so that the n_lo points with the smallest coordinate d come first, by
+    /// selection around a pivot. cv receives the midpoint of the largest coordinate on the low side
+    /// and the smallest on the high side. Example: coordinates 5, 1, 4, 2, 3 with n_lo 2 put the
+    /// indices of 1 and 2 first and give cv (2 + 3) / 2 = 2.
+    /// </summary>
+    internal unsafe static void annMedianSplit(short** pa, int* pidx, int n, int d, short* cv, int n_lo)
+    {
+        int temp;
+        short pivot;
+        int left = 0;
+        int right = n - 1;
+        // Every index left of left is below every index from left to right, and every index right of
+        // right is above them; n_lo always lies between left and right.
+        while (left < right)
+        {
+            int middle = (left + right) / 2;
+            temp = *(int*)(middle * 4 + (long)pidx);
+            *(int*)(middle * 4 + (long)pidx) = *(int*)(left * 4 + (long)pidx);
+            *(int*)(left * 4 + (long)pidx) = temp;
+            pivot = *(short*)(d * 2 + (long)*(int*)(temp * 4 + (long)pa));
+            int last = left;
+            for (int i = left + 1; i <= right; i++)
+            {
+                if (*(short*)(d * 2 + (long)*(int*)(*(int*)(i * 4 + (long)pidx) * 4 + (long)pa)) < pivot)
+                {
+                    last++;
+                    temp = *(int*)(last * 4 + (long)pidx);
+                    *(int*)(last * 4 + (long)pidx) = *(int*)(i * 4 + (long)pidx);
+                    *(int*)(i * 4 + (long)pidx) = temp;
+                }
+            }
+            temp = *(int*)(last * 4 + (long)pidx);
+            *(int*)(last * 4 + (long)pidx) = *(int*)(left * 4 + (long)pidx);
+            *(int*)(left * 4 + (long)pidx) = temp;
+            if (last < n_lo)
+            {
+                left = last + 1;
+            }
+            else if (last > n_lo)
+            {
+                right = last - 1;
+            }
+            else
+            {
+                break;
+            }
+        }
+        // With n_lo 0 the low side is empty and the cut falls on the smallest coordinate.
+        short high = *(short*)(d * 2 + (long)*(int*)(*(int*)(n_lo * 4 + (long)pidx) * 4 + (long)pa));
+        short low = *(short*)(d * 2 + (long)*(int*)(*pidx * 4 + (long)pa));
+        for (int i = 1; i < n_lo; i++)
+        {
+            short value = *(short*)(d * 2 + (long)*(int*)(*(int*)(i * 4 + (long)pidx) * 4 + (long)pa));
+            if (value > low)
+            {
+                low = value;
+            }
+        }
+        *cv = (short)((low + high) / 2);
+    }
+
+    /// <summary>
+    /// True when p lies in the rectangle: lo[d] &lt;= p[d] &lt;= hi[d] for every d below dim. The corners
+    /// are read through the 4-byte slots at 0 and 4.
+    /// </summary>
+    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal unsafe static bool oo(Module1.ANNorthRect* c, int dim, short* p)
+    {
+        int d = 0;
+        while (d < dim)
+        {
+            short value = *(short*)(d * 2 + (long)p);
+            if (value < *(short*)(d * 2 + (long)*(int*)c) || value > *(short*)(d * 2 + (long)*(int*)((long)c + (long)4)))
+            {
+                return false;
+            }
+            d++;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Longest side over shortest side, in double. A box flat in one dimension gives infinity.
+    /// </summary>
+    internal unsafe static double annAspectRatio(int dim, Module1.ANNorthRect* bnd_box)
+    {
+        short* lo = (short*)*(int*)bnd_box;
+        short* hi = (short*)*(int*)((long)bnd_box + (long)4);
+        double length = (double)*hi - (double)*lo;
+        double min = length;
+        double max = length;
+        for (int d = 1; d < dim; d++)
+        {
+            length = (double)*(short*)(d * 2 + (long)hi) - (double)*(short*)(d * 2 + (long)lo);
+            if (length < min)
+            {
+                min = length;
+            }
+            if (length > max)
+            {
+                max = length;
+            }
+        }
+        return max / min;
+    }
+
+    /// <summary>
+    /// Sample statistics: count at 0, sum at 8, sum of squares at 16, minimum at 24, maximum at 32.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
+    internal struct ANNsampStat
+    {
+    }
+
+    /// <summary>
+    /// A box: the address of its lo corner at 0 and of its hi corner at 4.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    internal struct ANNorthRect
+    {
+    }
+
+    /// <summary>
+    /// Tree statistics: counters at 0 through 28, floats at 32 and 36.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 40)]
+    internal struct ANNkdStats
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    internal struct ANNkd_leaf
+    {
+    }
+
+    /// <summary>
+    /// A half-space: an int at 0, a short at 4 and an int at 8.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    internal struct ANNorthHalfSpace
+    {
+    }
+
+    /// <summary>
+    /// A k-smallest buffer, whose storage address sits at 8.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    internal struct ANNmin_k
+    {
     }
 }
