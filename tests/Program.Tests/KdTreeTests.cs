@@ -24,7 +24,7 @@ public unsafe class KdTreeTests
     [Fact]
     public void SplitCutsTheWidestDimensionAtTheMedian()
     {
-        short[,] coordinates = { { 0, 50 }, { 1, -40 }, { 2, 30 }, { 3, 10 }, { 4, -20 }, { 5, 60 }, { 6, 0 } };
+        short[,] coordinates = { { 100, 50 }, { 101, -40 }, { 102, 30 }, { 103, -20 }, { 104, 0 }, { 105, 10 }, { 106, 60 } };
         short** points = Points(coordinates);
         int* pidx = stackalloc int[7];
         for (int i = 0; i < 7; i++)
@@ -45,7 +45,7 @@ public unsafe class KdTreeTests
         }
         Assert.Equal(0, lowMax);
         Assert.Equal(10, highMin);
-        Assert.InRange(cutValue, lowMax, highMin);
+        Assert.Equal(5, cutValue);
         Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6 }, Sorted(pidx, 7));
     }
 
