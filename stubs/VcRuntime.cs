@@ -173,39 +173,35 @@ internal partial class Module1
         }
     }
 
-    /// <summary>
-    /// Runs the app-domain exit list from last to first, then frees it.
-    /// </summary>
     internal unsafe static void _app_exit_callback()
     {
-        if (Module1.__onexitbegin_app_domain != null)
-        {
-            while (Module1.__onexitend_app_domain > Module1.__onexitbegin_app_domain)
-            {
-                Module1.__onexitend_app_domain--;
-                ((delegate*<void>)*Module1.__onexitend_app_domain)();
-            }
-            Marshal.FreeHGlobal((IntPtr)Module1.__onexitbegin_app_domain);
-            Module1.__onexitbegin_app_domain = null;
-            Module1.__onexitend_app_domain = null;
-        }
+        Module1.runExitList(ref Module1.__onexitbegin_app_domain, ref Module1.__onexitend_app_domain);
     }
 
     /// <summary>
-    /// Runs the per-process exit list (cq begins it, cp ends it) from last to first, then frees it.
+    /// The per-process exit list: cq begins it, cp ends it.
     /// </summary>
     internal unsafe static void _exit_callback()
     {
-        if (Module1.cq != null)
+        Module1.runExitList(ref Module1.cq, ref Module1.cp);
+    }
+
+    /// <summary>
+    /// Runs an exit list from last to first, then frees it and clears its ends. Nothing happens when
+    /// it was never made.
+    /// </summary>
+    internal unsafe static void runExitList(ref IntPtr* begin, ref IntPtr* end)
+    {
+        if (begin != null)
         {
-            while (Module1.cp > Module1.cq)
+            while (end > begin)
             {
-                Module1.cp--;
-                ((delegate*<void>)*Module1.cp)();
+                end--;
+                ((delegate*<void>)*end)();
             }
-            Marshal.FreeHGlobal((IntPtr)Module1.cq);
-            Module1.cq = null;
-            Module1.cp = null;
+            Marshal.FreeHGlobal((IntPtr)begin);
+            begin = null;
+            end = null;
         }
     }
 
