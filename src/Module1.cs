@@ -850,13 +850,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Returns the sum of squared coordinate differences, with no square root. The running total is
-    /// kept in double.
+    /// Returns the sum of squared coordinate differences, with no square root. Each difference and
+    /// the running total are kept in double.
     /// </summary>
     internal unsafe static double annDist(int dim, short* p, short* q)
     {
         short* qCoord = q;
-        short diff;
+        double diff;
         double dist = 0.0;
         if (0 < dim)
         {
@@ -866,7 +866,7 @@ internal partial class Module1
             uint remaining = (uint)dim;
             do
             {
-                diff = (short)(*(short*)(offset + (long)qCoord) - *qCoord);
+                diff = (double)*(short*)(offset + (long)qCoord) - (double)*qCoord;
                 dist = diff * diff + dist;
                 qCoord += 1;
                 remaining -= 1u;

@@ -53,6 +53,9 @@ public unsafe class PointTests
         short* q = Module1.annAllocPt(2, 0);
         q[0] = 200;
         Assert.Equal(40000.0, Module1.annDist(2, p, q));
+        p[1] = -30000;
+        q[1] = 30000;
+        Assert.Equal(40000.0 + 60000.0 * 60000.0, Module1.annDist(2, p, q));
 
         short lo = 7, hi = 9;
         short[] queries = { 5, 8, 12 };
