@@ -633,7 +633,7 @@ internal partial class Module1
     /// at 32. Minimum starts at double.MaxValue and maximum at its negative, so the first sample
     /// replaces both.
     /// </summary>
-    internal unsafe static void md(Module1.ANNsampStat* c)
+    internal unsafe static void ANNsampStat_reset(Module1.ANNsampStat* c)
     {
         *(int*)c = 0;
         *(double*)((long)c + (long)8) = 0.0;
@@ -643,9 +643,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same reset as md, returning the object for chaining.
+    /// Same reset as ANNsampStat_reset, returning the object for chaining.
     /// </summary>
-    internal unsafe static Module1.ANNsampStat* me(Module1.ANNsampStat* c)
+    internal unsafe static Module1.ANNsampStat* ANNsampStat_init(Module1.ANNsampStat* c)
     {
         *(int*)c = 0;
         *(double*)((long)c + (long)8) = 0.0;
@@ -658,7 +658,7 @@ internal partial class Module1
     /// <summary>
     /// Adds one sample to the count, sum, sum of squares and the running extremes.
     /// </summary>
-    internal unsafe static void mf(Module1.ANNsampStat* c, double x)
+    internal unsafe static void ANNsampStat_add(Module1.ANNsampStat* c, double x)
     {
         *(int*)c = *(int*)c + 1;
         *(double*)((long)c + (long)8) = *(double*)((long)c + (long)8) + x;
@@ -673,12 +673,12 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static int mg(Module1.ANNsampStat* c)
+    internal unsafe static int ANNsampStat_samples(Module1.ANNsampStat* c)
     {
         return *(int*)c;
     }
 
-    internal unsafe static double mh(Module1.ANNsampStat* c)
+    internal unsafe static double ANNsampStat_mean(Module1.ANNsampStat* c)
     {
         // Mean as sum divided by count. With no samples this is 0.0 / 0.0 and so NaN.
         return *(double*)((long)c + (long)8) / (double)(*(int*)c);
@@ -689,19 +689,19 @@ internal partial class Module1
     /// of squares 14, then (14 - 36/3) / 2 = 1, and the square root is 1. With a single sample the
     /// divisor is zero.
     /// </summary>
-    internal unsafe static double mi(Module1.ANNsampStat* c)
+    internal unsafe static double ANNsampStat_stdDev(Module1.ANNsampStat* c)
     {
         int count = *(int*)c;
         double sum = *(double*)((long)c + (long)8);
         return Math.Sqrt((*(double*)((long)c + (long)16) - sum * sum / (double)count) / (double)(count - 1));
     }
 
-    internal unsafe static double mj(Module1.ANNsampStat* c)
+    internal unsafe static double ANNsampStat_min(Module1.ANNsampStat* c)
     {
         return *(double*)((long)c + (long)24);
     }
 
-    internal unsafe static double mk(Module1.ANNsampStat* c)
+    internal unsafe static double ANNsampStat_max(Module1.ANNsampStat* c)
     {
         return *(double*)((long)c + (long)32);
     }
@@ -709,7 +709,7 @@ internal partial class Module1
     /// <summary>
     /// Releases the buffer whose address is stored at offset 8.
     /// </summary>
-    internal unsafe static void mm(Module1.ANNmin_k* c)
+    internal unsafe static void ANNmin_k_destroy(Module1.ANNmin_k* c)
     {
         Module1.pc((void*)*(int*)((long)c + (long)8));
     }
@@ -718,7 +718,7 @@ internal partial class Module1
     /// Builds a rectangle with its lo corner stored at offset 0 and its hi corner at offset 4. The
     /// two corners are separate allocations filled with l and h.
     /// </summary>
-    internal unsafe static Module1.ANNorthRect* my(Module1.ANNorthRect* c, int dd, short l, short h)
+    internal unsafe static Module1.ANNorthRect* ANNorthRect_init(Module1.ANNorthRect* c, int dd, short l, short h)
     {
         int loBytes;
         if ((uint)dd <= 2147483647u)
@@ -769,7 +769,7 @@ internal partial class Module1
     /// Frees both corners and zeroes each field after its release, so the rectangle holds no stale
     /// address.
     /// </summary>
-    internal unsafe static void mz(Module1.ANNorthRect* c)
+    internal unsafe static void ANNorthRect_destroy(Module1.ANNorthRect* c)
     {
         Module1.pc((void*)*(int*)c);
         *(int*)c = 0;
@@ -782,7 +782,7 @@ internal partial class Module1
     /// float at 32 are added. Depth at 28 takes the larger of the two. Offsets 0 through 8 and 36
     /// are left untouched.
     /// </summary>
-    internal unsafe static void nl(Module1.ANNkdStats* c, Module1.ANNkdStats* st)
+    internal unsafe static void ANNkdStats_merge(Module1.ANNkdStats* c, Module1.ANNkdStats* st)
     {
         *(int*)((long)c + (long)12) = *(int*)((long)c + (long)12) + *(int*)((long)st + (long)12);
         *(int*)((long)c + (long)16) = *(int*)((long)c + (long)16) + *(int*)((long)st + (long)16);
@@ -807,7 +807,7 @@ internal partial class Module1
     /// Statistics for a single leaf: everything is zeroed, the leaf count at 12 is 1, and 16 is set
     /// only for the shared trivial leaf.
     /// </summary>
-    internal unsafe static void nm(Module1.ANNkd_leaf* c, int dim, Module1.ANNkdStats* st, Module1.ANNorthRect* bnd_box)
+    internal unsafe static void ANNkd_leaf_getStats(Module1.ANNkd_leaf* c, int dim, Module1.ANNkdStats* st, Module1.ANNorthRect* bnd_box)
     {
         *(int*)st = 0;
         *(int*)((long)st + (long)4) = 0;
@@ -841,7 +841,7 @@ internal partial class Module1
     /// <summary>
     /// Zeroes the fields at offsets 0, 4 and 8.
     /// </summary>
-    internal unsafe static Module1.ANNorthHalfSpace* nw(Module1.ANNorthHalfSpace* c)
+    internal unsafe static Module1.ANNorthHalfSpace* ANNorthHalfSpace_init(Module1.ANNorthHalfSpace* c)
     {
         *(int*)c = 0;
         *(short*)((long)c + (long)4) = 0;
@@ -1095,7 +1095,7 @@ internal partial class Module1
             // left past right without a swap.
             if (left < n)
             {
-                while (Module1.oo(box, dim, (short*)*(int*)(*(int*)(left * 4 + (long)pidx) * 4 + (long)pa)))
+                while (Module1.ANNorthRect_inside(box, dim, (short*)*(int*)(*(int*)(left * 4 + (long)pidx) * 4 + (long)pa)))
                 {
                     if (++left >= n)
                     {
@@ -1105,7 +1105,7 @@ internal partial class Module1
             }
             if (right >= 0)
             {
-                while (!Module1.oo(box, dim, (short*)*(int*)(*(int*)(right * 4 + (long)pidx) * 4 + (long)pa)))
+                while (!Module1.ANNorthRect_inside(box, dim, (short*)*(int*)(*(int*)(right * 4 + (long)pidx) * 4 + (long)pa)))
                 {
                     if (--right < 0)
                     {
@@ -1232,7 +1232,7 @@ internal partial class Module1
     /// are read through the 4-byte slots at 0 and 4.
     /// </summary>
     [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal unsafe static bool oo(Module1.ANNorthRect* c, int dim, short* p)
+    internal unsafe static bool ANNorthRect_inside(Module1.ANNorthRect* c, int dim, short* p)
     {
         int d = 0;
         while (d < dim)

@@ -20,7 +20,7 @@ internal static class Example
         Console.WriteLine($"annDist between points 0 and 1: {Module1.annDist(dim, first, second)}");
 
         Module1.ANNorthRect box;
-        Module1.my(&box, dim, 50, 100);
+        Module1.ANNorthRect_init(&box, dim, 50, 100);
         short* lo = (short*)*(int*)&box;
         short* hi = (short*)*(int*)((byte*)&box + 4);
         Console.WriteLine($"annBoxDistance from point 0 to [50, 100]^2: {Module1.annBoxDistance(first, lo, hi, dim)}");
@@ -37,13 +37,14 @@ internal static class Example
         Console.WriteLine($"kd_split: cut dimension {cutDim}, cut value {cutValue}, low side {lowCount} of {n}");
 
         Module1.ANNsampStat stats;
-        Module1.md(&stats);
+        Module1.ANNsampStat_reset(&stats);
         for (int i = 1; i < n; i++)
         {
-            Module1.mf(&stats, Module1.annDist(dim, first, (short*)*(int*)((byte*)points + i * 4)));
+            Module1.ANNsampStat_add(&stats, Module1.annDist(dim, first, (short*)*(int*)((byte*)points + i * 4)));
         }
-        Console.WriteLine($"distances from point 0: count {Module1.mg(&stats)}, mean {Module1.mh(&stats)}, "
-            + $"standard deviation {Module1.mi(&stats):F2}, min {Module1.mj(&stats)}, max {Module1.mk(&stats)}");
-        Module1.mz(&box);
+        Console.WriteLine($"distances from point 0: count {Module1.ANNsampStat_samples(&stats)}, "
+            + $"mean {Module1.ANNsampStat_mean(&stats)}, standard deviation {Module1.ANNsampStat_stdDev(&stats):F2}, "
+            + $"min {Module1.ANNsampStat_min(&stats)}, max {Module1.ANNsampStat_max(&stats)}");
+        Module1.ANNorthRect_destroy(&box);
     }
 }

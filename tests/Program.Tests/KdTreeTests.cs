@@ -54,7 +54,7 @@ public unsafe class KdTreeTests
     {
         short** points = Points(new short[,] { { 9, 9 }, { 1, 1 }, { -5, 0 }, { 2, 3 }, { 0, 4 } });
         Module1.ANNorthRect box;
-        Module1.my(&box, 2, 0, 3);
+        Module1.ANNorthRect_init(&box, 2, 0, 3);
         int* pidx = stackalloc int[5];
         for (int i = 0; i < 5; i++)
         {
@@ -76,15 +76,15 @@ public unsafe class KdTreeTests
         Module1.ANNkdStats total, leafStats;
         Module1.ANNkd_leaf leaf, trivial;
         Module1.ANNorthRect box;
-        Module1.my(&box, 2, 0, 4);
+        Module1.ANNorthRect_init(&box, 2, 0, 4);
         *((short*)*(int*)((byte*)&box + 4)) = 2;
-        Module1.nm(&leaf, 2, &total, &box);
+        Module1.ANNkd_leaf_getStats(&leaf, 2, &total, &box);
         Assert.Equal(new[] { 1, 0 }, new[] { *(int*)((byte*)&total + 12), *(int*)((byte*)&total + 16) });
         Assert.Equal(2f, *(float*)((byte*)&total + 32));
 
         Module1.KD_TRIVIAL = &trivial;
         *((short*)*(int*)((byte*)&box + 4)) = 0;
-        Module1.nm(&trivial, 2, &leafStats, &box);
+        Module1.ANNkd_leaf_getStats(&trivial, 2, &leafStats, &box);
         Module1.KD_TRIVIAL = null;
         Assert.Equal(new[] { 1, 1 }, new[] { *(int*)((byte*)&leafStats + 12), *(int*)((byte*)&leafStats + 16) });
         Assert.Equal(1000f, *(float*)((byte*)&leafStats + 32));
@@ -92,7 +92,7 @@ public unsafe class KdTreeTests
         *(int*)((byte*)&total + 28) = 2;
         *(int*)((byte*)&leafStats + 28) = 5;
         *(int*)((byte*)&total + 36) = 7;
-        Module1.nl(&total, &leafStats);
+        Module1.ANNkdStats_merge(&total, &leafStats);
         Assert.Equal(new[] { 2, 1, 0, 0, 5, 7 }, new[] { *(int*)((byte*)&total + 12), *(int*)((byte*)&total + 16),
             *(int*)((byte*)&total + 20), *(int*)((byte*)&total + 24), *(int*)((byte*)&total + 28), *(int*)((byte*)&total + 36) });
         Assert.Equal(1002f, *(float*)((byte*)&total + 32));

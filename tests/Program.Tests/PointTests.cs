@@ -6,17 +6,17 @@ public unsafe class PointTests
     public void SampleStatisticsGiveCountMeanDeviationAndExtremes()
     {
         Module1.ANNsampStat stats;
-        Module1.md(&stats);
-        Module1.mf(&stats, 1);
-        Module1.mf(&stats, 2);
-        Module1.mf(&stats, 3);
-        Assert.Equal(3, Module1.mg(&stats));
-        Assert.Equal(2.0, Module1.mh(&stats));
-        Assert.Equal(1.0, Module1.mi(&stats));
-        Assert.Equal(1.0, Module1.mj(&stats));
-        Assert.Equal(3.0, Module1.mk(&stats));
-        Assert.True(Module1.me(&stats) == &stats);
-        Assert.Equal(0, Module1.mg(&stats));
+        Module1.ANNsampStat_reset(&stats);
+        Module1.ANNsampStat_add(&stats, 1);
+        Module1.ANNsampStat_add(&stats, 2);
+        Module1.ANNsampStat_add(&stats, 3);
+        Assert.Equal(3, Module1.ANNsampStat_samples(&stats));
+        Assert.Equal(2.0, Module1.ANNsampStat_mean(&stats));
+        Assert.Equal(1.0, Module1.ANNsampStat_stdDev(&stats));
+        Assert.Equal(1.0, Module1.ANNsampStat_min(&stats));
+        Assert.Equal(3.0, Module1.ANNsampStat_max(&stats));
+        Assert.True(Module1.ANNsampStat_init(&stats) == &stats);
+        Assert.Equal(0, Module1.ANNsampStat_samples(&stats));
     }
 
     [Fact]
@@ -33,7 +33,7 @@ public unsafe class PointTests
 
         Module1.ANNmin_k buffer;
         *(int*)((byte*)&buffer + 8) = (int)copy;
-        Module1.mm(&buffer);
+        Module1.ANNmin_k_destroy(&buffer);
 
         short** points = Module1.annAllocPts(2, 3);
         short* second = (short*)*(int*)((byte*)points + 4);
@@ -73,18 +73,18 @@ public unsafe class PointTests
     public void BoxesHoldTheirCornersAndAreCleared()
     {
         Module1.ANNorthRect box;
-        Module1.my(&box, 2, -3, 5);
+        Module1.ANNorthRect_init(&box, 2, -3, 5);
         short* lo = (short*)*(int*)&box;
         short* hi = (short*)*(int*)((byte*)&box + 4);
         Assert.Equal(new short[] { -3, -3, 5, 5 }, new[] { lo[0], lo[1], hi[0], hi[1] });
-        Module1.mz(&box);
+        Module1.ANNorthRect_destroy(&box);
         Assert.Equal(0L, *(long*)&box);
 
         Module1.ANNorthHalfSpace half;
         *(int*)&half = 1;
         *(short*)((byte*)&half + 4) = 2;
         *(int*)((byte*)&half + 8) = 3;
-        Assert.True(Module1.nw(&half) == &half);
+        Assert.True(Module1.ANNorthHalfSpace_init(&half) == &half);
         Assert.Equal(new[] { 0, 0, 0 }, new[] { *(int*)&half, *(short*)((byte*)&half + 4), *(int*)((byte*)&half + 8) });
     }
 }
