@@ -74,21 +74,21 @@ internal partial class Module1
     public static extern void Sleep(uint milliseconds);
 
     [SuppressUnmanagedCodeSecurity]
-    public static partial void ov(string message, Exception innerException);
+    public static partial void throwModuleLoadException(string message, Exception innerException);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void ov(string message);
+    public static extern void throwModuleLoadException(string message);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     public static extern void ow();
 
     [SuppressUnmanagedCodeSecurity]
-    public static partial void ox(Exception innerException, Exception exception);
+    public static partial void throwNestedModuleLoadException(Exception innerException, Exception exception);
 
     [SuppressUnmanagedCodeSecurity]
-    public static partial void oy(EventHandler handler);
+    public static partial void registerUnloadHandler(EventHandler handler);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -115,10 +115,10 @@ internal partial class Module1
     public static extern int _purecall();
 
     [SuppressUnmanagedCodeSecurity]
-    public static unsafe partial void pc(void* pointer);
+    public static unsafe partial void free(void* pointer);
 
     [SuppressUnmanagedCodeSecurity]
-    public static unsafe partial void* pd(uint size);
+    public static unsafe partial void* malloc(uint size);
 
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
@@ -376,7 +376,7 @@ internal partial class Module1
     internal unsafe static void ks(b.LanguageSupport* c)
     {
         Module1.lg((Module1.e*)c, "The C++ module failed to load during registration for the unload events.\n");
-        Module1.oy(new EventHandler(Module1.ky));
+        Module1.registerUnloadHandler(new EventHandler(Module1.ky));
     }
 
     internal static void ku()
@@ -423,7 +423,7 @@ internal partial class Module1
 
     /// <summary>
     /// Undoes the user count taken in la after a load failure. Any exception from this cleanup is
-    /// passed to ox together with the original one.
+    /// passed to throwNestedModuleLoadException together with the original one.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
     internal unsafe static void kz(b.LanguageSupport* c, Exception innerException)
@@ -439,11 +439,11 @@ internal partial class Module1
         }
         catch (Exception e)
         {
-            Module1.ox(innerException, e);
+            Module1.throwNestedModuleLoadException(innerException, e);
         }
         catch
         {
-            Module1.ox(innerException, null);
+            Module1.throwNestedModuleLoadException(innerException, null);
         }
     }
 
@@ -478,7 +478,7 @@ internal partial class Module1
                 Module1.kz(c, e);
             }
             // The message recorded before the failing step is passed on with the caught exception.
-            Module1.ov(Module1.lh((Module1.e*)c), e);
+            Module1.throwModuleLoadException(Module1.lh((Module1.e*)c), e);
         }
         catch
         {
@@ -486,7 +486,7 @@ internal partial class Module1
             {
                 Module1.kz(c, null);
             }
-            Module1.ov(Module1.lh((Module1.e*)c), null);
+            Module1.throwModuleLoadException(Module1.lh((Module1.e*)c), null);
         }
     }
 
@@ -711,7 +711,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ANNmin_k_destroy(Module1.ANNmin_k* c)
     {
-        Module1.pc((void*)*(int*)((long)c + (long)8));
+        Module1.free((void*)*(int*)((long)c + (long)8));
     }
 
     /// <summary>
@@ -729,7 +729,7 @@ internal partial class Module1
         {
             loBytes = -1;
         }
-        short* lo = (short*)Module1.pd((uint)loBytes);
+        short* lo = (short*)Module1.malloc((uint)loBytes);
         int i = 0;
         if (0 < dd)
         {
@@ -750,7 +750,7 @@ internal partial class Module1
         {
             hiBytes = -1;
         }
-        short* hi = (short*)Module1.pd((uint)hiBytes);
+        short* hi = (short*)Module1.malloc((uint)hiBytes);
         int j = 0;
         if (0 < dd)
         {
@@ -771,9 +771,9 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ANNorthRect_destroy(Module1.ANNorthRect* c)
     {
-        Module1.pc((void*)*(int*)c);
+        Module1.free((void*)*(int*)c);
         *(int*)c = 0;
-        Module1.pc((void*)*(int*)((long)c + (long)4));
+        Module1.free((void*)*(int*)((long)c + (long)4));
         *(int*)((long)c + (long)4) = 0;
     }
 
@@ -890,7 +890,7 @@ internal partial class Module1
         {
             bytes = -1;
         }
-        short* point = (short*)Module1.pd((uint)bytes);
+        short* point = (short*)Module1.malloc((uint)bytes);
         int i = 0;
         if (0 < dim)
         {
@@ -922,7 +922,7 @@ internal partial class Module1
         {
             pointerBytes = -1;
         }
-        short** points = (short**)Module1.pd((uint)pointerBytes);
+        short** points = (short**)Module1.malloc((uint)pointerBytes);
         uint coordCount = (uint)(n * dim);
         uint coordBytes;
         // A product too large to double becomes an all-ones byte count rather than a small wrapped
@@ -935,7 +935,7 @@ internal partial class Module1
         {
             coordBytes = uint.MaxValue;
         }
-        short* block = (short*)Module1.pd(coordBytes);
+        short* block = (short*)Module1.malloc(coordBytes);
         int i = 0;
         if (0 < n)
         {
@@ -957,7 +957,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void annDeallocPt(short** p)
     {
-        Module1.pc((void*)*(int*)p);
+        Module1.free((void*)*(int*)p);
         *(int*)p = 0;
     }
 
@@ -976,7 +976,7 @@ internal partial class Module1
         {
             bytes = -1;
         }
-        short* copy = (short*)Module1.pd((uint)bytes);
+        short* copy = (short*)Module1.malloc((uint)bytes);
         short* dest;
         if (0 < dim)
         {

@@ -41,9 +41,9 @@ internal partial class Module1
     internal static extern unsafe void* mmap(void* address, UIntPtr length, int protection, int flags, int descriptor, IntPtr offset);
 
     /// <summary>
-    /// malloc: the first free block that fits, else a new one from the region's top, else null.
+    /// The first free block that fits, else a new one from the region's top, else null.
     /// </summary>
-    public static unsafe partial void* pd(uint size)
+    public static unsafe partial void* malloc(uint size)
     {
         lock (Module1.heapLock)
         {
@@ -80,9 +80,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// free: marks the block free for pd to reuse. Null is ignored.
+    /// Marks the block free for malloc to reuse. Null is ignored.
     /// </summary>
-    public static unsafe partial void pc(void* pointer)
+    public static unsafe partial void free(void* pointer)
     {
         if (pointer != null)
         {
@@ -96,7 +96,7 @@ internal partial class Module1
     /// <summary>
     /// Throws the module-load failure with the step's message.
     /// </summary>
-    public static partial void ov(string message, Exception innerException)
+    public static partial void throwModuleLoadException(string message, Exception innerException)
     {
         throw new TypeLoadException(message, innerException);
     }
@@ -104,12 +104,12 @@ internal partial class Module1
     /// <summary>
     /// Throws one exception carrying the load failure and the one raised while undoing it.
     /// </summary>
-    public static partial void ox(Exception innerException, Exception exception)
+    public static partial void throwNestedModuleLoadException(Exception innerException, Exception exception)
     {
         throw new AggregateException(Array.FindAll(new Exception[] { innerException, exception }, item => item != null));
     }
 
-    public static partial void oy(EventHandler handler)
+    public static partial void registerUnloadHandler(EventHandler handler)
     {
         AppDomain.CurrentDomain.DomainUnload += handler;
         AppDomain.CurrentDomain.ProcessExit += handler;
