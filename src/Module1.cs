@@ -9,23 +9,23 @@ using System.Threading;
 internal partial class Module1
 {
     [FixedAddressValueType]
-    internal static int bh;
+    internal static int unloading;
     [FixedAddressValueType]
-    internal static b.Progress.State bk;
+    internal static CrtImplementationDetails.Progress.State bk;
     [FixedAddressValueType]
     internal static bool bm;
     [FixedAddressValueType]
-    internal static b.Progress.State bp;
+    internal static CrtImplementationDetails.Progress.State bp;
     [FixedAddressValueType]
-    internal static int br;
+    internal static int started;
     [FixedAddressValueType]
-    internal static b.Progress.State bv;
+    internal static CrtImplementationDetails.Progress.State bv;
     [FixedAddressValueType]
-    internal static b.Progress.State bz;
+    internal static CrtImplementationDetails.Progress.State bz;
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [FixedAddressValueType]
-    internal static b.j cm;
+    internal static CrtImplementationDetails.ObjectSlot exitListHandle;
     [FixedAddressValueType]
     internal static unsafe IntPtr* __onexitbegin_app_domain;
     [FixedAddressValueType]
@@ -36,20 +36,20 @@ internal partial class Module1
     internal static int ANNmaxPtsVisited;
 
     /// <summary>
-    /// The module's start: a LanguageSupport on the stack records each step's message while la runs
-    /// the start-up, and its handle is freed whether or not la succeeds.
+    /// The module's start: a LanguageSupport on the stack records each step's message while loadModule
+    /// runs the start-up, and its handle is freed whether or not loadModule succeeds.
     /// </summary>
     static unsafe Module1()
     {
-        b.LanguageSupport languageSupport;
-        Module1.lb(&languageSupport);
+        CrtImplementationDetails.LanguageSupport languageSupport;
+        Module1.LanguageSupport_init(&languageSupport);
         try
         {
-            Module1.la(&languageSupport);
+            Module1.loadModule(&languageSupport);
         }
         finally
         {
-            Module1.ld(&languageSupport);
+            Module1.LanguageSupport_destroy(&languageSupport);
         }
     }
 
@@ -325,12 +325,12 @@ internal partial class Module1
 
     internal static void kg()
     {
-        Module1.br = 0;
+        Module1.started = 0;
     }
 
     internal static void kh()
     {
-        Module1.bh = 0;
+        Module1.unloading = 0;
     }
 
     internal static void ki()
@@ -340,43 +340,43 @@ internal partial class Module1
 
     internal static void kj()
     {
-        Module1.bv = b.Progress.State.NotStarted;
+        Module1.bv = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     internal static void kk()
     {
-        Module1.bp = b.Progress.State.NotStarted;
+        Module1.bp = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     internal static void kl()
     {
-        Module1.bz = b.Progress.State.NotStarted;
+        Module1.bz = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     internal static void km()
     {
-        Module1.bk = b.Progress.State.NotStarted;
+        Module1.bk = CrtImplementationDetails.Progress.State.NotStarted;
     }
 
     /// <summary>
     /// Records the message before kf runs so a failure in kf is reported as the default-domain
     /// step.
     /// </summary>
-    internal unsafe static void ko(b.LanguageSupport* c)
+    internal unsafe static void initializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* c)
     {
-        Module1.lg((Module1.e*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        Module1.HandleSlot_set((Module1.HandleSlot*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         Module1.kf();
     }
 
     /// <summary>
-    /// Records the message before registering ky for unload, so a failed registration reports this
-    /// step.
+    /// Records the message before registering domainUnload for unload, so a failed registration
+    /// reports this step.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static void ks(b.LanguageSupport* c)
+    internal unsafe static void registerForUnload(CrtImplementationDetails.LanguageSupport* c)
     {
-        Module1.lg((Module1.e*)c, "The C++ module failed to load during registration for the unload events.\n");
-        Module1.registerUnloadHandler(new EventHandler(Module1.ky));
+        Module1.HandleSlot_set((Module1.HandleSlot*)c, "The C++ module failed to load during registration for the unload events.\n");
+        Module1.registerUnloadHandler(new EventHandler(Module1.domainUnload));
     }
 
     internal static void ku()
@@ -404,15 +404,15 @@ internal partial class Module1
 
     [PrePrepareMethod]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static void ky(object source, EventArgs arguments)
+    internal static void domainUnload(object source, EventArgs arguments)
     {
-        // Exchange on bh lets only the first caller run the shutdown body until kh resets it. br
-        // must be nonzero for anything to run.
-        if (Module1.br != 0 && System.Threading.Interlocked.Exchange(ref Module1.bh, 1) == 0)
+        // Exchange on unloading lets only the first caller run the shutdown body until kh resets it.
+        // started must be nonzero for anything to run.
+        if (Module1.started != 0 && System.Threading.Interlocked.Exchange(ref Module1.unloading, 1) == 0)
         {
-            // The decrement happens before the callback, so only the caller that brought cf to
-            // zero runs kx.
-            bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.cf) == 0;
+            // The decrement happens before the callback, so only the caller that brought userCount
+            // to zero runs kx.
+            bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.userCount) == 0;
             Module1._app_exit_callback();
             if (lastUser)
             {
@@ -422,15 +422,15 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Undoes the user count taken in la after a load failure. Any exception from this cleanup is
-    /// passed to throwNestedModuleLoadException together with the original one.
+    /// Undoes the user count taken in loadModule after a load failure. Any exception from this
+    /// cleanup is passed to throwNestedModuleLoadException together with the original one.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
-    internal unsafe static void kz(b.LanguageSupport* c, Exception innerException)
+    internal unsafe static void cleanupFailedLoad(CrtImplementationDetails.LanguageSupport* c, Exception innerException)
     {
         try
         {
-            bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.cf) == 0;
+            bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.userCount) == 0;
             Module1.ku();
             if (lastUser)
             {
@@ -448,13 +448,13 @@ internal partial class Module1
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
-    internal unsafe static void la(b.LanguageSupport* c)
+    internal unsafe static void loadModule(CrtImplementationDetails.LanguageSupport* c)
     {
         bool incremented = false;
                 RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            Module1.lg((Module1.e*)c, "The C++ module failed to load.\n");
+            Module1.HandleSlot_set((Module1.HandleSlot*)c, "The C++ module failed to load.\n");
                                                                                         // The increment sits in a finally block of a
                                                                                         // constrained region. It therefore completes
                                                                                         // together with setting the flag and is not cut off
@@ -465,48 +465,48 @@ internal partial class Module1
             }
             finally
             {
-                                System.Threading.Interlocked.Increment(ref Module1.cf);
+                                System.Threading.Interlocked.Increment(ref Module1.userCount);
                 incremented = true;
             }
-            Module1.kt(c);
+            Module1.initializeModule(c);
         }
         catch (Exception e)
         {
             // The count is undone only when it was actually taken.
             if (incremented)
             {
-                Module1.kz(c, e);
+                Module1.cleanupFailedLoad(c, e);
             }
             // The message recorded before the failing step is passed on with the caught exception.
-            Module1.throwModuleLoadException(Module1.lh((Module1.e*)c), e);
+            Module1.throwModuleLoadException(Module1.HandleSlot_get((Module1.HandleSlot*)c), e);
         }
         catch
         {
             if (incremented)
             {
-                Module1.kz(c, null);
+                Module1.cleanupFailedLoad(c, null);
             }
-            Module1.throwModuleLoadException(Module1.lh((Module1.e*)c), null);
+            Module1.throwModuleLoadException(Module1.HandleSlot_get((Module1.HandleSlot*)c), null);
         }
     }
 
-    internal unsafe static b.LanguageSupport* lb(b.LanguageSupport* c)
+    internal unsafe static CrtImplementationDetails.LanguageSupport* LanguageSupport_init(CrtImplementationDetails.LanguageSupport* c)
     {
-        Module1.le((Module1.e*)c);
+        Module1.HandleSlot_init((Module1.HandleSlot*)c);
         return c;
     }
 
-    internal unsafe static void ld(b.LanguageSupport* c)
+    internal unsafe static void LanguageSupport_destroy(CrtImplementationDetails.LanguageSupport* c)
     {
-        Module1.lf((Module1.e*)c);
+        Module1.HandleSlot_destroy((Module1.HandleSlot*)c);
     }
 
     /// <summary>
-    /// Allocates an empty GCHandle and stores its value in the first 4 bytes of c. lf must later
-    /// free it.
+    /// Allocates an empty GCHandle and stores its value in the first 4 bytes of c. HandleSlot_destroy
+    /// must later free it.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static Module1.e* le(Module1.e* c)
+    internal unsafe static Module1.HandleSlot* HandleSlot_init(Module1.HandleSlot* c)
     {
         IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
         *(int*)c = (int)handlePtr.ToPointer();
@@ -514,7 +514,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal unsafe static void lf(Module1.e* c)
+    internal unsafe static void HandleSlot_destroy(Module1.HandleSlot* c)
     {
         IntPtr handlePtr = new IntPtr(*(int*)c);
         GCHandle handle = (GCHandle)handlePtr;
@@ -526,7 +526,7 @@ internal partial class Module1
     /// Replaces the handle's target with the message. Returns c for chaining.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static Module1.e* lg(Module1.e* c, string t)
+    internal unsafe static Module1.HandleSlot* HandleSlot_set(Module1.HandleSlot* c, string t)
     {
         IntPtr handlePtr = new IntPtr(*(int*)c);
         GCHandle handle = (GCHandle)handlePtr;
@@ -534,47 +534,48 @@ internal partial class Module1
         return c;
     }
 
-    internal unsafe static string lh(Module1.e* c)
+    internal unsafe static string HandleSlot_get(Module1.HandleSlot* c)
     {
         IntPtr handlePtr = new IntPtr(*(int*)c);
         GCHandle handle = (GCHandle)handlePtr;
         return (string)handle.Target;
     }
 
-    internal unsafe static void ll()
+    internal unsafe static void registerFreeExitListHandle()
     {
-        Module1._atexit_m_appdomain(&Module1.lm);
+        Module1._atexit_m_appdomain(&Module1.freeExitListHandle);
     }
 
     /// <summary>
-    /// Runs lj at most once, when lk reports false, and then reports lk again.
+    /// Runs allocExitListHandle at most once, when hasExitListHandle reports false, and then reports
+    /// hasExitListHandle again.
     /// </summary>
     [DebuggerStepThrough]
     [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static bool lq()
+    internal static bool ensureExitListHandle()
     {
-        if (!Module1.lk())
+        if (!Module1.hasExitListHandle())
         {
-            Module1.lj();
+            Module1.allocExitListHandle();
         }
-        return Module1.lk();
+        return Module1.hasExitListHandle();
     }
 
     /// <summary>
     /// 32 pointer-sized slots hold the function pointers. Begin equal to end marks an empty list.
-    /// Returns 0 when lq fails, and nothing is allocated then.
+    /// Returns 0 when ensureExitListHandle fails, and nothing is allocated then.
     /// </summary>
     [DebuggerStepThrough]
     internal unsafe static int _initatexit_m()
     {
         bool expected = true;
         int result = 0;
-        if (Module1.lq() == expected)
+        if (Module1.ensureExitListHandle() == expected)
         {
             IntPtr block = Marshal.AllocHGlobal(32 * IntPtr.Size);
-            Module1.cq = (IntPtr*)block.ToPointer();
-            Module1.cp = Module1.cq;
-            Module1.co = 32u;
+            Module1.__onexitbegin_m = (IntPtr*)block.ToPointer();
+            Module1.__onexitend_m = Module1.__onexitbegin_m;
+            Module1.__exit_list_size_m = 32u;
             result = 1;
         }
         return result;
@@ -584,7 +585,7 @@ internal partial class Module1
     internal unsafe static int _initatexit_app_domain()
     {
         bool expected = true;
-        if (Module1.lq() == expected)
+        if (Module1.ensureExitListHandle() == expected)
         {
             IntPtr block = Marshal.AllocHGlobal(32 * IntPtr.Size);
             Module1.__onexitbegin_app_domain = (IntPtr*)block.ToPointer();
@@ -599,7 +600,7 @@ internal partial class Module1
     /// GCHandle.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static ValueType lt(b.j* c)
+    internal unsafe static ValueType ObjectSlot_handle(CrtImplementationDetails.ObjectSlot* c)
     {
         uint handleValue = (uint)(*(int*)c);
         if (handleValue != 0u)
@@ -611,18 +612,18 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static ModuleHandle lw()
+    internal static ModuleHandle thisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     /// <summary>
     /// Resolves a metadata token in this module to the native entry point of its method.
     /// </summary>
     [DebuggerStepThrough]
-    internal unsafe static delegate*<void*> lx(delegate*<void*> methodToken)
+    internal unsafe static delegate*<void*> resolveMethodToken(delegate*<void*> methodToken)
     {
-        ModuleHandle moduleHandle = Module1.lw();
+        ModuleHandle moduleHandle = Module1.thisModuleHandle();
         RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
         IntPtr functionPointer = methodHandle.GetFunctionPointer();
                 return (delegate*<void*>)functionPointer.ToPointer();

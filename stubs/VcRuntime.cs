@@ -20,13 +20,13 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static bool ci;
     [FixedAddressValueType]
-    internal static int cf;
+    internal static int userCount;
     [FixedAddressValueType]
-    internal static uint co;
+    internal static uint __exit_list_size_m;
     [FixedAddressValueType]
-    internal static unsafe IntPtr* cp;
+    internal static unsafe IntPtr* __onexitend_m;
     [FixedAddressValueType]
-    internal static unsafe IntPtr* cq;
+    internal static unsafe IntPtr* __onexitbegin_m;
 
     /// <summary>
     /// The C heap's region, reserved once below 2 GiB because addresses are kept in 4-byte slots.
@@ -117,11 +117,11 @@ internal partial class Module1
 
     /// <summary>
     /// The start-up steps: the default domain, the exit lists and the module's initializers, the
-    /// started mark that ky reads, then the registration for unload.
+    /// started mark that domainUnload reads, then the registration for unload.
     /// </summary>
-    internal unsafe static void kt(b.LanguageSupport* c)
+    internal unsafe static void initializeModule(CrtImplementationDetails.LanguageSupport* c)
     {
-        Module1.ko(c);
+        Module1.initializeDefaultAppDomain(c);
         Module1._initatexit_m();
         Module1._initatexit_app_domain();
         Module1.kg();
@@ -131,9 +131,9 @@ internal partial class Module1
         Module1.kk();
         Module1.kl();
         Module1.km();
-        Module1.ll();
-        Module1.br = 1;
-        Module1.ks(c);
+        Module1.registerFreeExitListHandle();
+        Module1.started = 1;
+        Module1.registerForUnload(c);
     }
 
     /// <summary>
@@ -179,11 +179,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The per-process exit list: cq begins it, cp ends it.
+    /// The per-process exit list: __onexitbegin_m begins it, __onexitend_m ends it.
     /// </summary>
     internal unsafe static void _exit_callback()
     {
-        Module1.runExitList(ref Module1.cq, ref Module1.cp);
+        Module1.runExitList(ref Module1.__onexitbegin_m, ref Module1.__onexitend_m);
     }
 
     /// <summary>
@@ -206,11 +206,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Makes the exit lists' lock and keeps its GCHandle in cm's 4-byte slot, as le does.
+    /// Makes the exit lists' handle and keeps it in exitListHandle's 4-byte slot, as HandleSlot_init does.
     /// </summary>
-    internal unsafe static void lj()
+    internal unsafe static void allocExitListHandle()
     {
-        fixed (b.j* slot = &Module1.cm)
+        fixed (CrtImplementationDetails.ObjectSlot* slot = &Module1.exitListHandle)
         {
             IntPtr handlePtr = (IntPtr)GCHandle.Alloc(new object());
             *(int*)slot = (int)handlePtr.ToPointer();
@@ -218,22 +218,22 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool lk()
+    internal unsafe static bool hasExitListHandle()
     {
-        fixed (b.j* slot = &Module1.cm)
+        fixed (CrtImplementationDetails.ObjectSlot* slot = &Module1.exitListHandle)
         {
-            return Module1.lt(slot) != null;
+            return Module1.ObjectSlot_handle(slot) != null;
         }
     }
 
     /// <summary>
-    /// Frees the lock's handle and clears the slot.
+    /// Frees the exit lists' handle and clears the slot.
     /// </summary>
-    internal unsafe static void lm()
+    internal unsafe static void freeExitListHandle()
     {
-        fixed (b.j* slot = &Module1.cm)
+        fixed (CrtImplementationDetails.ObjectSlot* slot = &Module1.exitListHandle)
         {
-            Module1.lf((Module1.e*)slot);
+            Module1.HandleSlot_destroy((Module1.HandleSlot*)slot);
         }
     }
 
@@ -241,7 +241,7 @@ internal partial class Module1
     /// A 4-byte GCHandle slot.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct e
+    internal struct HandleSlot
     {
     }
 }
@@ -255,7 +255,7 @@ internal struct _EXCEPTION_POINTERS
 {
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
@@ -266,7 +266,7 @@ namespace b
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct j
+    internal struct ObjectSlot
     {
     }
 
