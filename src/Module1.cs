@@ -259,7 +259,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe std.ac* qd(std.ac* stream, sbyte* text);
 
-    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool ka()
     {
         int dllMainStarted;
@@ -306,7 +306,7 @@ internal partial class Module1
         return 0;
     }
 
-    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ke()
     {
         int result;
@@ -451,21 +451,21 @@ internal partial class Module1
     internal unsafe static void loadModule(CrtImplementationDetails.LanguageSupport* c)
     {
         bool incremented = false;
-                RuntimeHelpers.PrepareConstrainedRegions();
+        RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
             Module1.HandleSlot_set((Module1.HandleSlot*)c, "The C++ module failed to load.\n");
-                                                                                        // The increment sits in a finally block of a
-                                                                                        // constrained region. It therefore completes
-                                                                                        // together with setting the flag and is not cut off
-                                                                                        // between the two.
-                                                                                        RuntimeHelpers.PrepareConstrainedRegions();
+            // The increment sits in a finally block of a
+            // constrained region. It therefore completes
+            // together with setting the flag and is not cut off
+            // between the two.
+            RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                                System.Threading.Interlocked.Increment(ref Module1.userCount);
+                System.Threading.Interlocked.Increment(ref Module1.userCount);
                 incremented = true;
             }
             Module1.initializeModule(c);
@@ -551,7 +551,7 @@ internal partial class Module1
     /// hasExitListHandle again.
     /// </summary>
     [DebuggerStepThrough]
-    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ensureExitListHandle()
     {
         if (!Module1.hasExitListHandle())
@@ -626,7 +626,7 @@ internal partial class Module1
         ModuleHandle moduleHandle = Module1.thisModuleHandle();
         RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
         IntPtr functionPointer = methodHandle.GetFunctionPointer();
-                return (delegate*<void*>)functionPointer.ToPointer();
+        return (delegate*<void*>)functionPointer.ToPointer();
     }
 
     /// <summary>
@@ -639,8 +639,8 @@ internal partial class Module1
         *(int*)c = 0;
         *(double*)((long)c + (long)8) = 0.0;
         *(double*)((long)c + (long)16) = 0.0;
-        *(double*)((long)c + (long)24) = 1.7976931348623157E+308;
-        *(double*)((long)c + (long)32) = -1.7976931348623157E+308;
+        *(double*)((long)c + (long)24) = double.MaxValue;
+        *(double*)((long)c + (long)32) = -double.MaxValue;
     }
 
     /// <summary>
@@ -651,8 +651,8 @@ internal partial class Module1
         *(int*)c = 0;
         *(double*)((long)c + (long)8) = 0.0;
         *(double*)((long)c + (long)16) = 0.0;
-        *(double*)((long)c + (long)24) = 1.7976931348623157E+308;
-        *(double*)((long)c + (long)32) = -1.7976931348623157E+308;
+        *(double*)((long)c + (long)24) = double.MaxValue;
+        *(double*)((long)c + (long)32) = -double.MaxValue;
         return c;
     }
 
@@ -722,7 +722,7 @@ internal partial class Module1
     internal unsafe static Module1.ANNorthRect* ANNorthRect_init(Module1.ANNorthRect* c, int dd, short l, short h)
     {
         int loBytes;
-        if ((uint)dd <= 2147483647u)
+        if ((uint)dd <= int.MaxValue)
         {
             loBytes = dd << 1;
         }
@@ -743,7 +743,7 @@ internal partial class Module1
         }
         *(int*)c = (int)lo;
         int hiBytes;
-        if ((uint)dd <= 2147483647u)
+        if ((uint)dd <= int.MaxValue)
         {
             hiBytes = dd << 1;
         }
@@ -883,7 +883,7 @@ internal partial class Module1
     internal unsafe static short* annAllocPt(int dim, short c)
     {
         int bytes;
-        if ((uint)dim <= 2147483647u)
+        if ((uint)dim <= int.MaxValue)
         {
             bytes = dim << 1;
         }
@@ -928,7 +928,7 @@ internal partial class Module1
         uint coordBytes;
         // A product too large to double becomes an all-ones byte count rather than a small wrapped
         // size. Example: dim 3 and n 10 request 60 bytes.
-        if (coordCount <= 2147483647u)
+        if (coordCount <= int.MaxValue)
         {
             coordBytes = coordCount << 1;
         }
@@ -969,7 +969,7 @@ internal partial class Module1
     internal unsafe static short* annCopyPt(int dim, short* source)
     {
         int bytes;
-        if ((uint)dim <= 2147483647u)
+        if ((uint)dim <= int.MaxValue)
         {
             bytes = dim << 1;
         }
@@ -1232,7 +1232,7 @@ internal partial class Module1
     /// True when p lies in the rectangle: lo[d] &lt;= p[d] &lt;= hi[d] for every d below dim. The corners
     /// are read through the 4-byte slots at 0 and 4.
     /// </summary>
-    [return: MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool ANNorthRect_inside(Module1.ANNorthRect* c, int dim, short* p)
     {
         int d = 0;
