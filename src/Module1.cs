@@ -568,9 +568,8 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static int _initatexit_m()
     {
-        bool expected = true;
         int result = 0;
-        if (Module1.ensureExitListHandle() == expected)
+        if (Module1.ensureExitListHandle())
         {
             IntPtr block = Marshal.AllocHGlobal(32 * IntPtr.Size);
             Module1.__onexitbegin_m = (IntPtr*)block.ToPointer();
@@ -584,8 +583,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal unsafe static int _initatexit_app_domain()
     {
-        bool expected = true;
-        if (Module1.ensureExitListHandle() == expected)
+        if (Module1.ensureExitListHandle())
         {
             IntPtr block = Marshal.AllocHGlobal(32 * IntPtr.Size);
             Module1.__onexitbegin_app_domain = (IntPtr*)block.ToPointer();
@@ -801,7 +799,7 @@ internal partial class Module1
             maxDepth = otherDepth;
         }
         *(int*)((long)c + (long)28) = maxDepth;
-        *(float*)((long)c + (long)32) = (float)((double)(*(float*)((long)st + (long)32)) + (double)(*(float*)((long)c + (long)32)));
+        *(float*)((long)c + (long)32) = *(float*)((long)st + (long)32) + *(float*)((long)c + (long)32);
     }
 
     /// <summary>
@@ -820,7 +818,7 @@ internal partial class Module1
         *(float*)((long)st + (long)36) = 0f;
         *(float*)((long)st + (long)32) = 0f;
         *(int*)((long)st + (long)12) = 1;
-        if ((long)c == (long)Module1.KD_TRIVIAL)
+        if (c == Module1.KD_TRIVIAL)
         {
             *(int*)((long)st + (long)16) = 1;
         }
@@ -874,7 +872,7 @@ internal partial class Module1
             }
             while (remaining > 0u);
         }
-        return (double)dist;
+        return dist;
     }
 
     /// <summary>
@@ -1055,7 +1053,6 @@ internal partial class Module1
     /// </summary>
     internal unsafe static int annMaxSpread(short** pa, int* pidx, int n, int dim)
     {
-        int next;
         short spread;
         int result = 0;
         short maxSpread = 0;
@@ -1074,9 +1071,9 @@ internal partial class Module1
                     maxSpread = spread;
                     result = d;
                 }
-                d = next = d + 1;
+                d++;
             }
-            while (next < dim);
+            while (d < dim);
         }
         return result;
     }
