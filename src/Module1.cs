@@ -300,7 +300,7 @@ internal partial class Module1
         return (otherReason != 0);
     }
 
-    internal unsafe static int kb(void* cookie)
+    internal unsafe static int initializeDefaultDomainCallback(void* cookie)
     {
         GC.KeepAlive(int.MaxValue);
         return 0;
@@ -359,18 +359,18 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Records the message before kf runs so a failure in kf is reported as the default-domain
+    /// Records the message before initializeDefaultDomain runs so a failure in initializeDefaultDomain is reported as the default-domain
     /// step.
     /// </summary>
     internal unsafe static void initializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* c)
     {
         Module1.HandleSlot_set((Module1.HandleSlot*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        Module1.kf();
+        Module1.initializeDefaultDomain();
     }
 
     /// <summary>
-    /// Records the message before registering domainUnload for unload, so a failed registration
-    /// reports this step.
+    /// Records the message before registering domainUnload for unload, so a failed registration reports this
+    /// step.
     /// </summary>
     [DebuggerStepThrough]
     internal unsafe static void registerForUnload(CrtImplementationDetails.LanguageSupport* c)
@@ -379,7 +379,7 @@ internal partial class Module1
         Module1.registerUnloadHandler(new EventHandler(Module1.domainUnload));
     }
 
-    internal static void ku()
+    internal static void uninitializeAppDomain()
     {
         Module1._app_exit_callback();
     }
@@ -388,7 +388,7 @@ internal partial class Module1
     /// Runs the exit callbacks before clearing cb. _cexit and the return to uninitialized happen
     /// only when ci was set.
     /// </summary>
-    internal unsafe static int kw(void* cookie)
+    internal unsafe static int uninitializeDefaultDomainCallback(void* cookie)
     {
         Module1._exit_callback();
         Module1.cb = false;
@@ -406,24 +406,24 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     internal static void domainUnload(object source, EventArgs arguments)
     {
-        // Exchange on unloading lets only the first caller run the shutdown body until kh resets it.
-        // started must be nonzero for anything to run.
+        // Exchange on unloading lets only the first caller run the shutdown body until kh resets it. started
+        // must be nonzero for anything to run.
         if (Module1.started != 0 && System.Threading.Interlocked.Exchange(ref Module1.unloading, 1) == 0)
         {
-            // The decrement happens before the callback, so only the caller that brought userCount
-            // to zero runs kx.
+            // The decrement happens before the callback, so only the caller that brought userCount to
+            // zero runs uninitializeDefaultDomain.
             bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.userCount) == 0;
             Module1._app_exit_callback();
             if (lastUser)
             {
-                Module1.kx();
+                Module1.uninitializeDefaultDomain();
             }
         }
     }
 
     /// <summary>
-    /// Undoes the user count taken in loadModule after a load failure. Any exception from this
-    /// cleanup is passed to throwNestedModuleLoadException together with the original one.
+    /// Undoes the user count taken in loadModule after a load failure. Any exception from this cleanup is
+    /// passed to throwNestedModuleLoadException together with the original one.
     /// </summary>
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success), DebuggerStepThrough]
     internal unsafe static void cleanupFailedLoad(CrtImplementationDetails.LanguageSupport* c, Exception innerException)
@@ -431,10 +431,10 @@ internal partial class Module1
         try
         {
             bool lastUser = System.Threading.Interlocked.Decrement(ref Module1.userCount) == 0;
-            Module1.ku();
+            Module1.uninitializeAppDomain();
             if (lastUser)
             {
-                Module1.kx();
+                Module1.uninitializeDefaultDomain();
             }
         }
         catch (Exception e)
@@ -502,8 +502,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Allocates an empty GCHandle and stores its value in the first 4 bytes of c. HandleSlot_destroy
-    /// must later free it.
+    /// Allocates an empty GCHandle and stores its value in the first 4 bytes of c. HandleSlot_destroy must later
+    /// free it.
     /// </summary>
     [DebuggerStepThrough]
     internal unsafe static Module1.HandleSlot* HandleSlot_init(Module1.HandleSlot* c)
@@ -547,8 +547,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Runs allocExitListHandle at most once, when hasExitListHandle reports false, and then reports
-    /// hasExitListHandle again.
+    /// Runs allocExitListHandle at most once, when hasExitListHandle reports false, and then reports hasExitListHandle again.
     /// </summary>
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]

@@ -137,16 +137,16 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// This runtime runs the module in the default domain, so kb is called directly.
+    /// This runtime runs the module in the default domain, so its callback is called directly.
     /// </summary>
-    internal unsafe static void kf()
+    internal unsafe static void initializeDefaultDomain()
     {
-        Module1.kb(null);
+        Module1.initializeDefaultDomainCallback(null);
     }
 
-    internal unsafe static void kx()
+    internal unsafe static void uninitializeDefaultDomain()
     {
-        Module1.kw(null);
+        Module1.uninitializeDefaultDomainCallback(null);
     }
 
     /// <summary>
