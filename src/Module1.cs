@@ -323,12 +323,12 @@ internal partial class Module1
         return (result != 0);
     }
 
-    internal static void kg()
+    internal static void resetStarted()
     {
         Module1.started = 0;
     }
 
-    internal static void kh()
+    internal static void resetUnloading()
     {
         Module1.unloading = 0;
     }
@@ -406,7 +406,7 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     internal static void domainUnload(object source, EventArgs arguments)
     {
-        // Exchange on unloading lets only the first caller run the shutdown body until kh resets it. started
+        // Exchange on unloading lets only the first caller run the shutdown body until resetUnloading resets it. started
         // must be nonzero for anything to run.
         if (Module1.started != 0 && System.Threading.Interlocked.Exchange(ref Module1.unloading, 1) == 0)
         {

@@ -124,8 +124,8 @@ internal partial class Module1
         Module1.initializeDefaultAppDomain(c);
         Module1._initatexit_m();
         Module1._initatexit_app_domain();
-        Module1.kg();
-        Module1.kh();
+        Module1.resetStarted();
+        Module1.resetUnloading();
         Module1.ki();
         Module1.kj();
         Module1.kk();
